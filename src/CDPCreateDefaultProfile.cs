@@ -498,9 +498,8 @@ namespace CDPCreateDefaultProfile
                 Int32 _app_id = Convert.ToInt32(node.SelectSingleNode("APP_ID").InnerText);
 
 
-                // An APP_ID of 0 or less also returns 1, since only nonzero IDs are used and
-                // negative values are cast to uint unchanged in bits.
-                if (_app_id != 0)
+                // An APP_ID of 0 or less also returns 1, since only positive IDs are used.
+                if (_app_id > 0)
                     return (UInt32)_app_id;
 
                 return 1;

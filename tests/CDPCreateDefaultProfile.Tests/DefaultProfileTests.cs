@@ -140,6 +140,7 @@ public class DefaultProfileTests : IDisposable
     [Theory]
     [InlineData(Colors, Keys, "3", "9")]
     [InlineData(null, null, "1", "1")] // missing files
+    [InlineData("<ROOT><Profile><Code>0</Code></Profile></ROOT>", "<ROOT default=\"1\"><Profile1><APP_ID>-5</APP_ID></Profile1></ROOT>", "1", "1")]
     public void ProfileXmlsGiveDefaultProfiles(string colors, string keys, string colorProfile, string keyProfile)
     {
         Inputs(colors: colors, keys: keys);
