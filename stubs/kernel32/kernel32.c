@@ -8,7 +8,8 @@
 
 typedef uint16_t wchar16;
 
-struct entry { int section, key; size_t line, line_end, value, value_end, insert; };
+/* A key's line is [line, end), its value [value, end), both trimmed. */
+struct entry { int section, key; size_t line, value, end, insert; };
 
 static size_t wlen(const wchar16 *s)
 {
@@ -72,6 +73,15 @@ static int space(wchar16 c)
     return c == ' ' || c == '\t' || c == '\r';
 }
 
+/* Narrows [*b, *z) to leave out the white space at both ends. */
+static void trim(const wchar16 *t, size_t *b, size_t *z)
+{
+    while (*b < *z && space(t[*b]))
+        (*b)++;
+    while (*z > *b && space(t[*z - 1]))
+        (*z)--;
+}
+
 static int same(const wchar16 *a, size_t len, const wchar16 *b)
 {
     if (wlen(b) != len)
@@ -92,42 +102,34 @@ static struct entry find(const wchar16 *t, size_t n, const wchar16 *section, con
     struct entry e = { 0 };
     int inside = 0;
     for (size_t p = 0; p < n;) {
-        size_t end = p, b = p, z;
-        while (end < n && t[end] != '\n')
-            end++;
-        size_t next = end < n ? end + 1 : n;
-        for (z = end; b < z && space(t[b]); b++)
-            ;
-        while (z > b && space(t[z - 1]))
-            z--;
+        size_t b = p, z = p;
+        while (z < n && t[z] != '\n')
+            z++;
+        size_t next = z < n ? z + 1 : n;
+        trim(t, &b, &z);
         if (b < z && t[b] == '[') {
             size_t sb = b + 1, sz = sb;
             while (sz < z && t[sz] != ']')
                 sz++;
-            while (sb < sz && space(t[sb]))
-                sb++;
-            while (sz > sb && space(t[sz - 1]))
-                sz--;
+            trim(t, &sb, &sz);
             inside = !e.section && same(t + sb, sz - sb, section);
             if (inside) {
                 e.section = 1;
                 e.insert = next;
             }
         } else if (inside && b < z) {
-            size_t eq = b, kz, v;
+            size_t eq = b;
             e.insert = next;
             while (eq < z && t[eq] != '=')
                 eq++;
-            for (kz = eq; kz > b && space(t[kz - 1]); kz--)
-                ;
-            if (eq < z && same(t + b, kz - b, key)) {
-                for (v = eq + 1; v < z && space(t[v]); v++)
-                    ;
+            size_t kb = b, kz = eq, v = eq + 1, vz = z;
+            trim(t, &kb, &kz);
+            trim(t, &v, &vz);
+            if (eq < z && same(t + kb, kz - kb, key)) {
                 e.key = 1;
                 e.line = b;
-                e.line_end = z;
                 e.value = v;
-                e.value_end = z;
+                e.end = z;
                 return e;
             }
         }
@@ -148,7 +150,7 @@ int GetPrivateProfileStringW(const wchar16 *section, const wchar16 *key, const w
     free(name);
     if (t && (e = find(t, n, section, key)).key) {
         src = t + e.value;
-        len = e.value_end - e.value;
+        len = e.end - e.value;
     }
     if (size <= 0) {
         len = 0;
@@ -199,7 +201,7 @@ int64_t WritePrivateProfileStringW(const wchar16 *section, const wchar16 *key, c
     wchar16 *mid = malloc((wlen(section) + wlen(key) + wlen(val) + 16) * sizeof *mid);
     if (e.key) {
         a = e.line;
-        b = e.line_end;
+        b = e.end;
     } else {
         a = b = e.section ? e.insert : n;
         if (a == n && n > 0 && t[n - 1] != '\n')
