@@ -84,10 +84,9 @@ namespace CDPCreateDefaultProfile
                 try
                 {
                     IniFile FeatureINI = new IniFile("C:\\ProgramData\\oem\\ConceptD Palette\\Feature.ini");
-                    // Convert.ToInt32 returns 0 for null but throws on an empty string. A missing
-                    // file or key makes Read return "", so this throws and sends control to the
-                    // English fallback below.
-                    _feature_type = Convert.ToInt32(FeatureINI.Read("MachineType", "Type"));
+                    // A missing file or key makes Read return "", which leaves the type 0 and
+                    // still lets the culture and the registry pick the language.
+                    int.TryParse(FeatureINI.Read("MachineType", "Type"), out _feature_type);
 
                     // The UI culture's parent gives the neutral language, for example "de" for
                     // "de-DE". A missing resource throws, and the catch below falls back to
@@ -100,14 +99,13 @@ namespace CDPCreateDefaultProfile
                     {
                         // A "Lang" value stored in the registry overrides the system culture.
                         object Lang = APP_REG.GetValue("Lang");
+                        APP_REG.Close();
                         if (Lang != null)
                         {
                             locale = Lang.ToString();
 
                             langRd = Application.LoadComponent(new Uri("/CDPCreateDefaultProfile;component/Lang/" + locale + ".xaml", UriKind.Relative)) as ResourceDictionary;
                         }
-
-                        APP_REG.Close();
                     }
                 }
                 catch
@@ -244,8 +242,7 @@ namespace CDPCreateDefaultProfile
                 if (File.Exists(appcenter_profile_path + @"\Main.ini"))
                     return;
 
-                // The ini is created only when the directory did not exist before; if the
-                // directory is present but Main.ini is missing, nothing is written.
+                // The directory is created when missing, and then the ini when it is missing.
                 if (Directory.Exists(appcenter_profile_path))
                 {
 
@@ -253,17 +250,17 @@ namespace CDPCreateDefaultProfile
                 else
                 {
                     Directory.CreateDirectory(appcenter_profile_path);
-                    if (File.Exists(appcenter_profile_path_ini))
-                    {
+                }
+                if (File.Exists(appcenter_profile_path_ini))
+                {
 
-                    }
-                    else
-                    {
-                        IniFile appcenter_ini = new IniFile(appcenter_profile_path_ini);
-                        // A Count of 0 starts the launcher with an empty list of added
-                        // applications.
-                        appcenter_ini.Write("APPCenterAdd", "Count", "0");
-                    }
+                }
+                else
+                {
+                    IniFile appcenter_ini = new IniFile(appcenter_profile_path_ini);
+                    // A Count of 0 starts the launcher with an empty list of added
+                    // applications.
+                    appcenter_ini.Write("APPCenterAdd", "Count", "0");
                 }
             }
             catch
@@ -363,6 +360,10 @@ namespace CDPCreateDefaultProfile
                     {
                         return false;
                     }
+                    finally
+                    {
+                        sc.Close();
+                    }
                 }
                 return false;
             }
@@ -377,10 +378,9 @@ namespace CDPCreateDefaultProfile
             IniFile conceptdpalette_ini = new IniFile(conceptdpalette_profile_path_ini);
             string SystemSN = GetCPUNameFromWMI("Win32_Processor", "Name");
 
-            // A missing section or key reads as "", which makes Convert.ToInt32 throw. No catch
-            // exists here, so the exception reaches Main and ends the whole run before any
-            // settings are written.
-            int cpu_count = Convert.ToInt32(conceptdpalette_ini.Read("OC_CPU", "Count"));
+            // A missing section or key reads as "", which counts as no CPUs, so the run goes on
+            // to write the settings.
+            int.TryParse(conceptdpalette_ini.Read("OC_CPU", "Count"), out int cpu_count);
             for (int i = 1 ; i <= cpu_count; i++)
             {
                 string cpu_name = conceptdpalette_ini.Read("OC_CPU", "CPUName" + i.ToString());
@@ -428,12 +428,13 @@ namespace CDPCreateDefaultProfile
         }
 
         /// <summary>
-        /// Returns the gmOutput of the last AlririoGamingFunction instance, or 0 if WMI, the class
-        /// or the method is unavailable. Callers then see 0 in every byte.
+        /// Returns the gmOutput of the last AlririoGamingFunction instance, or 0xFF00 if WMI, the
+        /// class or the method is unavailable. Callers then see 0xFF in byte 1, which means
+        /// unsupported.
         /// </summary>
         private static UInt64 WMIAlririoGamingFunction(string function, uint dataInput)
         {
-            UInt64 result = 0;
+            UInt64 result = 0xFF00;
             try
             {
                 ManagementScope scope = new ManagementScope(@"\root\wmi", null);

@@ -84,10 +84,13 @@ public class DefaultProfileTests : IDisposable
                 .Select(v => file + " " + v.Attribute("name").Value + " " + v.Attribute("type").Value + " " + v.Value))
             .OrderBy(s => s, StringComparer.Ordinal).ToArray();
 
-    [Fact]
-    public void FreshRunWritesDefaultsAndMainIni()
+    [Theory]
+    [InlineData("[OC_CPU]\r\nCount=1\r\nCPUName1=i9-9900K\r\n")]
+    [InlineData(null)] // no ini, so no [OC_CPU] Count
+    public void FreshRunWritesDefaultsAndMainIni(string appIni)
     {
         Inputs();
+        Write(AppIni, appIni);
         Run();
 
         Assert.Equal("0", Value("AdvanceSettings", "Degree"));
@@ -127,7 +130,7 @@ public class DefaultProfileTests : IDisposable
     [InlineData("0x0100", "0x0100", "1", "2")]
     [InlineData("0x0200", "0x0200", "2", "0")]
     [InlineData("0xFF00", "0xFF00", "0", "0")]
-    [InlineData(null, null, "0", "1")] // no firmware: both read as 0
+    [InlineData(null, null, "0", "0")] // no firmware: both unsupported
     public void FirmwareMapsToGpuAndAnimationSupport(string gpu, string animation, string gpuSupport, string animationSupport)
     {
         Inputs(gpu, animation);
