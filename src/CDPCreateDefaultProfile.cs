@@ -376,7 +376,7 @@ namespace CDPCreateDefaultProfile
         public static bool search_cpu_oc_list()
         {
             IniFile conceptdpalette_ini = new IniFile(conceptdpalette_profile_path_ini);
-            string SystemSN = GetCPUNameFromWMI("Win32_Processor", "Name");
+            string processor_name = GetCPUNameFromWMI("Win32_Processor", "Name");
 
             // A missing section or key reads as "", which counts as no CPUs, so the run goes on
             // to write the settings.
@@ -386,7 +386,7 @@ namespace CDPCreateDefaultProfile
                 string cpu_name = conceptdpalette_ini.Read("OC_CPU", "CPUName" + i.ToString());
                 // A substring match, so "i9-9900K" also matches a processor name that only
                 // contains that text. Empty entries are skipped, since every name contains "".
-                if (cpu_name != String.Empty && SystemSN.IndexOf(cpu_name, 0) >= 0)
+                if (cpu_name != String.Empty && processor_name.IndexOf(cpu_name, 0) >= 0)
                 {
                     return true;
                 }
@@ -395,7 +395,7 @@ namespace CDPCreateDefaultProfile
             return false;
         }
 
-        public static string GetCPUNameFromWMI(string wmiClass, string wmiInstance)
+        public static string GetCPUNameFromWMI(string wmiClass, string wmiProperty)
         {
             ConnectionOptions connection = null;
 
@@ -410,20 +410,20 @@ namespace CDPCreateDefaultProfile
             ObjectQuery query = new WqlObjectQuery("Select * from " + wmiClass);
             ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
 
-            string instance = "unknown";
+            string value = "unknown";
             if (searcher != null)
             {
                 // When the query returns several instances, the last non-null value wins;
                 // "unknown" is returned if none has one.
                 foreach (ManagementObject info in searcher.Get())
                 {
-                    if (info[wmiInstance] != null)
-                        instance = info[wmiInstance].ToString();
+                    if (info[wmiProperty] != null)
+                        value = info[wmiProperty].ToString();
                 }
                 searcher.Dispose();
             }
 
-            return instance;
+            return value;
 
         }
 
@@ -470,8 +470,8 @@ namespace CDPCreateDefaultProfile
                 // missing Code or a non-element child throws and yields 1.
                 foreach (XmlNode node in xml.DocumentElement.ChildNodes)
                 {
-                    XmlElement Game = (XmlElement)node;
-                    UInt32 default_profile = Convert.ToUInt32(Game.SelectSingleNode("Code").InnerText);
+                    XmlElement profile = (XmlElement)node;
+                    UInt32 default_profile = Convert.ToUInt32(profile.SelectSingleNode("Code").InnerText);
 
                     if (default_profile != 0)
                         return default_profile;
