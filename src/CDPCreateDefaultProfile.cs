@@ -110,7 +110,7 @@ namespace CDPCreateDefaultProfile
                 }
                 catch
                 {
-                    langRd = Application.LoadComponent(new Uri("/CDPCreateDefaultProfile;component/Lang/en" + ".xaml", UriKind.Relative)) as ResourceDictionary;
+                    langRd = Application.LoadComponent(new Uri("/CDPCreateDefaultProfile;component/Lang/en.xaml", UriKind.Relative)) as ResourceDictionary;
                     locale = "en";
                 }
 
@@ -146,8 +146,6 @@ namespace CDPCreateDefaultProfile
 
         public static void SetInitialReg()
         {
-            IniFile HW_support = new IniFile(conceptdpalette_HW_support_path_ini);
-
             SetDWORDREG(gAPP_REG + "\\AdvanceSettings", "Degree", 0);
             SetDWORDREG(gAPP_REG + "\\AdvanceSettings", "EnableLighting", 0);
             SetDWORDREG(gAPP_REG + "\\AdvanceSettings", "Reminder_Restart", 0);
@@ -161,9 +159,9 @@ namespace CDPCreateDefaultProfile
             // are stored as is; anything else writes 0. For example, gmOutput 0x0200 stores 2.
             if ( ((discrete_gpu_support >> 8) & 0xFF) == 255)
                 SetDWORDREG(gAPP_REG + "\\AdvanceSettings", "discrete_gpu_support", 0);
-            else if ( ((discrete_gpu_support >> 8) & 0xFF) == (uint)0x01)
+            else if ( ((discrete_gpu_support >> 8) & 0xFF) == 0x01)
                 SetDWORDREG(gAPP_REG + "\\AdvanceSettings", "discrete_gpu_support", 1);
-            else if (((discrete_gpu_support >> 8) & 0xFF) == (uint)0x02)
+            else if (((discrete_gpu_support >> 8) & 0xFF) == 0x02)
                 SetDWORDREG(gAPP_REG + "\\AdvanceSettings", "discrete_gpu_support", 2);
             else
                 SetDWORDREG(gAPP_REG + "\\AdvanceSettings", "discrete_gpu_support", 0);
@@ -179,7 +177,7 @@ namespace CDPCreateDefaultProfile
                 SetDWORDREG(gAPP_REG + "\\AdvanceSettings", "post_animation_support", 0);
             else if (((post_animation_support >> 8) & 0xFF) == 0x00)
                 SetDWORDREG(gAPP_REG + "\\AdvanceSettings", "post_animation_support", 1);
-            else if (((post_animation_support >> 8) & 0xFF) == (uint)0x01)
+            else if (((post_animation_support >> 8) & 0xFF) == 0x01)
                 SetDWORDREG(gAPP_REG + "\\AdvanceSettings", "post_animation_support", 2);
             else
                 SetDWORDREG(gAPP_REG + "\\AdvanceSettings", "post_animation_support", 0);
@@ -397,14 +395,12 @@ namespace CDPCreateDefaultProfile
 
         public static string GetCPUNameFromWMI(string wmiClass, string wmiProperty)
         {
-            ConnectionOptions connection = null;
-
-            connection = new ConnectionOptions();
+            ConnectionOptions connection = new ConnectionOptions();
 
             connection.Impersonation = System.Management.ImpersonationLevel.Impersonate;
             connection.EnablePrivileges = true;
 
-            ManagementScope scope = new ManagementScope(@"\root\" + "cimv2", connection);
+            ManagementScope scope = new ManagementScope(@"\root\cimv2", connection);
             scope.Connect();
 
             ObjectQuery query = new WqlObjectQuery("Select * from " + wmiClass);
