@@ -134,7 +134,7 @@ namespace CDPCreateDefaultProfile
 
 
                 SetInitialReg();
-                SetAppCenterInitialXML();
+                SetAppCenterInitialIni();
 
 
             }
@@ -231,7 +231,7 @@ namespace CDPCreateDefaultProfile
             /*** </Widget> ***/
         }
 
-        public static void SetAppCenterInitialXML()
+        public static void SetAppCenterInitialIni()
         {
             try
             {
