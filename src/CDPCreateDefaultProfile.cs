@@ -57,7 +57,6 @@ namespace CDPCreateDefaultProfile
         public static string hotkey_profile_path = "C:\\ProgramData\\oem\\ConceptD Palette\\ProfilePool\\HotkeyProfilePool\\";
 
         public static string conceptdpalette_profile_path_ini = "C:\\ProgramData\\oem\\ConceptD Palette\\ConceptD Palette.ini";
-        public static string conceptdpalette_HW_support_path_ini = "C:\\ProgramData\\oem\\ConceptD Palette\\HW_Support.ini";
 
         public static bool cpu_oc_support = false;
         public const int MACHINE_TYPE_DT_INDEX = 0x8000;
